@@ -1,0 +1,29 @@
+namespace Tekla.DataSharing.BlobProxyFacade
+{
+    /// <summary>
+    /// Enumerator containing error codes for the BlobProxyService messages.
+    /// </summary>
+    public enum ResultErrorCode
+    {
+        /// <summary>
+        /// BlobProxy operation has succeeded.
+        /// </summary>
+        Ok,
+        /// <summary>
+        /// BlobProxy operation failed.
+        /// </summary>
+        ProxyOperationFailed = 400,
+        /// <summary>
+        /// BlobProxy operation failed due to connection timeout.
+        /// </summary>
+        ProxyConnectionTimeout = 401,
+        /// <summary>
+        /// BlobProxy operation failed due to mismatch in client and service version numbers.
+        /// </summary>
+        ClientVersionCheckFailed = 403,
+        /// <summary>
+        /// BlobProxy operation failed due to insufficient disk space.
+        /// </summary>
+        InsufficientProxyDiskSpace = 404
+    }
+}
