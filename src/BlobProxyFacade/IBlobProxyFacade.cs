@@ -53,7 +53,7 @@ namespace Tekla.DataSharing.BlobProxyFacade
         /// <param name="proxyConnection">Proxy connection that is used to communicate with proxy service.</param>
         /// <param name="transferId">Unique identifier for a transfer (mirror model file download). Can be used to continue a transfer if it e.g. was interrupted during failure.</param>
         ///<returns>Result contains success and errormessage.</returns>
-        Result CloseDownload(IProxyConnection proxyConnection, Guid transferId);
+        Tekla.DataSharing.BlobProxyTransfer.Result CloseDownload(IProxyConnection proxyConnection, Guid transferId);
 
         /// <summary>
         /// Cancels blob download operation. If download is resumed, creates a new blob. I.e. any previously downloaded blobs are not removed.
@@ -62,7 +62,7 @@ namespace Tekla.DataSharing.BlobProxyFacade
         /// <param name="transferId">Unique identifier for a transfer (mirror model file download). Can be used to continue a transfer if it e.g. was interrupted during failure.</param>
         /// <param name="removeBlocks">Flag that tells whether blocks are removed when canceling transfer.</param>
         ///<returns>Result contains success and errormessage.</returns>
-        Result CancelDownload(IProxyConnection proxyConnection, Guid transferId, bool removeBlocks);
+        Tekla.DataSharing.BlobProxyTransfer.Result CancelDownload(IProxyConnection proxyConnection, Guid transferId, bool removeBlocks);
 
         /// <summary>
         /// Gets a list of new block numbers by temporary downloading the blob to proxy side until the 
@@ -98,7 +98,7 @@ namespace Tekla.DataSharing.BlobProxyFacade
         /// <param name="subfolderPath">Subfolder path. Supports multiple subfolders e.g. path1/path2/path3.</param>
         /// <param name="blobName">Name of the blob to be downloaded.</param>
         ///<returns>Result contains success and errormessage.</returns>
-        Result DeleteBlob(IProxyConnection proxyConnection, string containerName, string subfolderPath, string blobName);
+        Tekla.DataSharing.BlobProxyTransfer.Result DeleteBlob(IProxyConnection proxyConnection, string containerName, string subfolderPath, string blobName);
 
         /// <summary>
         /// Deletes subfolder and all contents under that subfolder.
@@ -107,7 +107,7 @@ namespace Tekla.DataSharing.BlobProxyFacade
         /// <param name="containerName">Proxy side name of blob target container.</param>
         /// <param name="subfolderPath">Subfolder path. Supports multiple subfolders e.g. path1/path2/path3.</param>
         /// <returns>Result contains success and errormessage.</returns>
-        Result DeleteSubfolder(IProxyConnection proxyConnection, string containerName, string subfolderPath);
+        Tekla.DataSharing.BlobProxyTransfer.Result DeleteSubfolder(IProxyConnection proxyConnection, string containerName, string subfolderPath);
 
         
         /// <summary>
@@ -116,14 +116,14 @@ namespace Tekla.DataSharing.BlobProxyFacade
         /// <param name="proxyConnection">Proxy connection that is used to communicate with proxy service.</param>
         /// <param name="containerName">Proxy side name of blob container.</param>
         ///<returns>Result contains success and errormessage.</returns>
-        Result DeleteContainer(IProxyConnection proxyConnection, string containerName);
+        Tekla.DataSharing.BlobProxyTransfer.Result DeleteContainer(IProxyConnection proxyConnection, string containerName);
 
         /// <summary>
         /// Clears the local cache in the proxy and deletes all blobs and blob containers on that service.
         /// </summary>
         /// <param name="proxyConnection">Proxy connection that is used to communicate with proxy service.</param>
         /// <returns> Result contains success and errormessage as well as proxy errorcode.</returns>
-        Result ClearProxy(IProxyConnection proxyConnection);
+        Tekla.DataSharing.BlobProxyTransfer.Result ClearProxy(IProxyConnection proxyConnection);
 
         /// <summary>
         /// Gets error statuscode from a given transfer.
