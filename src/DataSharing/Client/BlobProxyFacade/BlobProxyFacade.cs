@@ -371,7 +371,7 @@ namespace Tekla.DataSharing.BlobProxyFacade
                     Id = Guid.NewGuid(),
                 };
 
-                var blocks = currentBlockNumbers.ToList();
+                var blocks = currentBlockNumbers == null ? null : currentBlockNumbers.ToList();
                 return proxyConnection.BlobProxyService.ListNewBlockNumbers(blobRequest, blocks, this.GetClientContext());
             }
             catch (Exception ex)
