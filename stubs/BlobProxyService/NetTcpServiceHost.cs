@@ -251,13 +251,7 @@ namespace Tekla.DataSharing.BlobProxyStandIn
                 }
                 else if (sequence != null)
                 {
-                    bool isNew;
-                    lock (this.received)
-                    {
-                        isNew = this.received.Add((long)sequence.Element(Rm + "MessageNumber"));
-                    }
-
-                    if (!isNew)
+                    if (!this.received.Add((long)sequence.Element(Rm + "MessageNumber")))
                     {
                         // A resend of a request already taken: acknowledge it, do not run it twice.
                         this.SendAcknowledgement();
@@ -373,23 +367,20 @@ namespace Tekla.DataSharing.BlobProxyStandIn
             private XElement Acknowledgement()
             {
                 var acknowledgement = new XElement(Rm + "SequenceAcknowledgement", new XElement(Rm + "Identifier", this.inputId));
-                lock (this.received)
+                long lower = 0, upper = -1;
+                foreach (var number in this.received.Append(long.MaxValue))
                 {
-                    long lower = 0, upper = -1;
-                    foreach (var number in this.received.Append(long.MaxValue))
+                    if (number != upper + 1 && upper >= lower)
                     {
-                        if (number != upper + 1 && upper >= lower)
-                        {
-                            acknowledgement.Add(new XElement(Rm + "AcknowledgementRange", new XAttribute("Lower", lower), new XAttribute("Upper", upper)));
-                        }
-
-                        if (number != upper + 1)
-                        {
-                            lower = number;
-                        }
-
-                        upper = number;
+                        acknowledgement.Add(new XElement(Rm + "AcknowledgementRange", new XAttribute("Lower", lower), new XAttribute("Upper", upper)));
                     }
+
+                    if (number != upper + 1)
+                    {
+                        lower = number;
+                    }
+
+                    upper = number;
                 }
 
                 return acknowledgement;
