@@ -76,7 +76,7 @@ namespace Tekla.DataSharing.BlobProxyStandIn
             }
 
             File.Delete(blob);
-            RemoveBlocks(blob + ".blocks");
+            RemoveBlocks(BlocksFolder(blob));
             return new Result();
         }
 
@@ -114,7 +114,7 @@ namespace Tekla.DataSharing.BlobProxyStandIn
 
         public BlockNumberListResult ListNewBlockNumbers(BlobRequest blobRequest, List<int> currentBlockNumbers, ClientContext clientContext)
         {
-            var blocks = this.BlobPath(blobRequest.Realm, blobRequest.ContainerName, blobRequest.SubfolderPath, blobRequest.BlobName) + ".blocks";
+            var blocks = BlocksFolder(this.BlobPath(blobRequest.Realm, blobRequest.ContainerName, blobRequest.SubfolderPath, blobRequest.BlobName));
             var numbers = Directory.Exists(blocks) ? Directory.GetFiles(blocks).Select(file => int.Parse(Path.GetFileName(file))) : Enumerable.Empty<int>();
 
             return new BlockNumberListResult
@@ -125,7 +125,7 @@ namespace Tekla.DataSharing.BlobProxyStandIn
 
         public BlockResult GetBlock(BlockRequest blockRequest, ClientContext clientContext)
         {
-            var block = Path.Combine(this.BlobPath(blockRequest.Realm, blockRequest.ContainerName, blockRequest.SubfolderPath, blockRequest.BlobName) + ".blocks", blockRequest.BlockNumber.ToString());
+            var block = Path.Combine(BlocksFolder(this.BlobPath(blockRequest.Realm, blockRequest.ContainerName, blockRequest.SubfolderPath, blockRequest.BlobName)), blockRequest.BlockNumber.ToString());
             if (!File.Exists(block))
             {
                 return new BlockResult { Success = false, ErrorCode = ResultErrorCode.OperationFailed, ErrorMessage = "Block " + blockRequest.BlockNumber + " of blob " + blockRequest.BlobName + " is not on the proxy." };
@@ -196,6 +196,11 @@ namespace Tekla.DataSharing.BlobProxyStandIn
             return new Result();
         }
 
+        private static string BlocksFolder(string blob)
+        {
+            return blob + ".blocks";
+        }
+
         private static void RemoveBlocks(string blocks)
         {
             if (Directory.Exists(blocks))
@@ -211,7 +216,7 @@ namespace Tekla.DataSharing.BlobProxyStandIn
 
         private void CutBlocks(string blob)
         {
-            var blocks = blob + ".blocks";
+            var blocks = BlocksFolder(blob);
             RemoveBlocks(blocks);
             Directory.CreateDirectory(blocks);
 
@@ -237,7 +242,7 @@ namespace Tekla.DataSharing.BlobProxyStandIn
             transfer.Status = status;
             if (removeBlocks)
             {
-                RemoveBlocks(transfer.Blob + ".blocks");
+                RemoveBlocks(BlocksFolder(transfer.Blob));
             }
 
             return new Result();
