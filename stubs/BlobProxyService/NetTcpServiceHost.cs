@@ -15,6 +15,7 @@ namespace Tekla.DataSharing.BlobProxyStandIn
     using System.Runtime.Serialization;
     using System.ServiceModel;
     using System.ServiceModel.Channels;
+    using System.Threading;
     using System.Threading.Tasks;
     using System.Xml;
     using System.Xml.Linq;
@@ -36,6 +37,7 @@ namespace Tekla.DataSharing.BlobProxyStandIn
         private readonly ConcurrentDictionary<Socket, bool> connections = new ConcurrentDictionary<Socket, bool>();
         private readonly MessageEncoderFactory encoderFactory = new BinaryMessageEncodingBindingElement().CreateMessageEncoderFactory();
         private readonly BufferManager buffers = BufferManager.CreateBufferManager(0, int.MaxValue);
+        private int runningSessions;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="NetTcpServiceHost{TContract}" /> class and starts listening.
@@ -63,11 +65,12 @@ namespace Tekla.DataSharing.BlobProxyStandIn
         public string EndpointAddress { get; private set; }
 
         /// <summary>
-        /// Stops listening and closes the open connections.
+        /// Stops listening, lets the sessions that are closing finish for a few seconds, and closes the open connections.
         /// </summary>
         public void Dispose()
         {
             this.listener.Dispose();
+            SpinWait.SpinUntil(() => Volatile.Read(ref this.runningSessions) == 0, TimeSpan.FromSeconds(5));
             foreach (var connection in this.connections.Keys)
             {
                 connection.Dispose();
@@ -140,7 +143,15 @@ namespace Tekla.DataSharing.BlobProxyStandIn
                     while (ReadPreamble(stream))
                     {
                         stream.WriteByte(0x0B);
-                        new Session(this, stream, this.encoderFactory.CreateSessionEncoder()).Run();
+                        Interlocked.Increment(ref this.runningSessions);
+                        try
+                        {
+                            new Session(this, stream, this.encoderFactory.CreateSessionEncoder()).Run();
+                        }
+                        finally
+                        {
+                            Interlocked.Decrement(ref this.runningSessions);
+                        }
                     }
                 }
             }
