@@ -355,16 +355,14 @@ namespace Tekla.DataSharing.BlobProxyFacade
             string containerName,
             string subfolderPath,
             string blobName,
-            System.Collections.Generic.ICollection<int> currentBlockNumbers)
+            ICollection<int> currentBlockNumbers)
         {
             try
             {
-                var realm = this.Realm;
-
                 var blobRequest = new BlobRequest()
                 {
                     Command = "ListNewBlockNumbers",
-                    Realm = realm,
+                    Realm = this.Realm,
                     ContainerName = containerName,
                     SubfolderPath = subfolderPath,
                     BlobName = blobName,
@@ -403,9 +401,7 @@ namespace Tekla.DataSharing.BlobProxyFacade
         {
             try
             {
-                var realm = this.Realm;
-
-                BlockRequest downloadContext = new BlockRequest(transferId, realm, containerName, subfolderPath, blobName, blockNumber, blockSize, Guid.NewGuid());
+                BlockRequest downloadContext = new BlockRequest(transferId, this.Realm, containerName, subfolderPath, blobName, blockNumber, blockSize, Guid.NewGuid());
 
                 return proxyConnection.BlobProxyService.GetBlock(downloadContext, this.GetClientContext());
             }
@@ -432,12 +428,10 @@ namespace Tekla.DataSharing.BlobProxyFacade
         {
             try
             {
-                var realm = this.Realm;
-
                 var blobRequest = new BlobRequest()
                 {
                     Command = "DeleteBlob",
-                    Realm = realm,
+                    Realm = this.Realm,
                     ContainerName = containerName,
                     SubfolderPath = subfolderPath,
                     BlobName = blobName,
@@ -467,12 +461,10 @@ namespace Tekla.DataSharing.BlobProxyFacade
         {
             try
             {
-                var realm = this.Realm;
-
                 var subfolderRequest = new SubfolderRequest()
                 {
                     Command = "DeleteSubfolder",
-                    Realm = realm,
+                    Realm = this.Realm,
                     ContainerName = containerName,
                     SubfolderPath = subfolderPath,
                     Id = Guid.NewGuid(),
@@ -498,11 +490,10 @@ namespace Tekla.DataSharing.BlobProxyFacade
         {
             try
             {
-                var realm = this.Realm;
                 var containerRequest = new ContainerRequest()
                 {
                     Command = "DeleteContainer",
-                    Realm = realm,
+                    Realm = this.Realm,
                     ContainerName = containerName,
                     Recursive = true,
                     Id = Guid.NewGuid()
@@ -659,9 +650,7 @@ namespace Tekla.DataSharing.BlobProxyFacade
                     }
                 };
 
-                ChannelFactory<IBlobProxyChannel> channelFactory = new ChannelFactory<IBlobProxyChannel>(serviceBinding, new EndpointAddress(endpointAddress));
-
-                return channelFactory;
+                return new ChannelFactory<IBlobProxyChannel>(serviceBinding, new EndpointAddress(endpointAddress));
             }
 
             throw new Exception("Binding " + binding + " is not supported.");
@@ -691,8 +680,7 @@ namespace Tekla.DataSharing.BlobProxyFacade
         {
             if (ex is TimeoutException)
             {
-                var timeoutException = ex as TimeoutException;
-                return timeoutException.Message;
+                return ex.Message;
             }
             else if (ex is FaultException<BlobProxyFault>)
             {
@@ -700,13 +688,11 @@ namespace Tekla.DataSharing.BlobProxyFacade
             }
             else if (ex is FaultException)
             {
-                var faultException = ex as FaultException;
-                return faultException.Message;
+                return ex.Message;
             }
             else if (ex is CommunicationException)
             {
-                var communicationException = ex as CommunicationException;
-                return communicationException.Message;
+                return ex.Message;
             }
             else
             {
