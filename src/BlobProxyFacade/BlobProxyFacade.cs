@@ -401,9 +401,9 @@ namespace Tekla.DataSharing.BlobProxyFacade
         {
             try
             {
-                BlockRequest downloadContext = new BlockRequest(transferId, this.Realm, containerName, subfolderPath, blobName, blockNumber, blockSize, Guid.NewGuid());
+                BlockRequest blockRequest = new BlockRequest(transferId, this.Realm, containerName, subfolderPath, blobName, blockNumber, blockSize, Guid.NewGuid());
 
-                return proxyConnection.BlobProxyService.GetBlock(downloadContext, this.GetClientContext());
+                return proxyConnection.BlobProxyService.GetBlock(blockRequest, this.GetClientContext());
             }
             catch (Exception ex)
             {
@@ -615,12 +615,10 @@ namespace Tekla.DataSharing.BlobProxyFacade
         private ClientContext GetClientContext()
         {
             User user = new User() { Id = this.UserId };
-            Guid userSessionId = Guid.NewGuid();
-            Guid userRunningId = Guid.NewGuid();
+            Guid processId = Guid.NewGuid();
+            Guid messageId = Guid.NewGuid();
 
-            var context = new ClientContext(user, userSessionId, userRunningId);
-
-            return context;
+            return new ClientContext(user, processId, messageId);
         }
 
         /// <summary>

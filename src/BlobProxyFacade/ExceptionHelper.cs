@@ -11,10 +11,9 @@ namespace Tekla.DataSharing.BlobProxyFacade
 
             if (exception is AggregateException)
             {
-                var appEx = exception as AggregateException;
-                appEx = appEx.Flatten();
+                var aggregateException = ((AggregateException)exception).Flatten();
 
-                foreach (var exceptionItem in appEx.InnerExceptions)
+                foreach (var exceptionItem in aggregateException.InnerExceptions)
                 {
                     errorMessage.AppendLine(GetErrorMessage(exceptionItem));
                 }
