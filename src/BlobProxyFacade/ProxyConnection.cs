@@ -98,7 +98,7 @@ namespace Tekla.DataSharing.BlobProxyFacade
         /// <summary>
         /// Gets or sets the Blob Proxy service client.
         /// </summary>
-        public Tekla.DataSharing.BlobProxyTransfer.IBlobProxyService BlobProxyService { get; set; }
+        public IBlobProxyService BlobProxyService { get; set; }
 
         /// <summary>
         /// Completion call back for closing the channel factory.
