@@ -24,23 +24,16 @@ namespace Tekla.DataSharing.BlobProxyFacade
         /// <param name="sync">Synchronization object.</param>
         public BlobProxyFacade(object sync)
         {
-            try
+            if (sync == null)
             {
-                if (sync == null)
-                {
-                    throw new ArgumentNullException("sync");
-                }
+                throw new ArgumentNullException("sync");
+            }
 
-                this.Sync = sync;
-                this.ApplicationId = Constants.BlobProxyApplicationId;
-                this.Name = "Blob Proxy feature facade";
-                this.Version = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
-                this.IsProxyConfigured = false;
-            }
-            catch 
-            {
-                throw;
-            }
+            this.Sync = sync;
+            this.ApplicationId = Constants.BlobProxyApplicationId;
+            this.Name = "Blob Proxy feature facade";
+            this.Version = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
+            this.IsProxyConfigured = false;
         }
 
         /// <summary>
@@ -242,7 +235,7 @@ namespace Tekla.DataSharing.BlobProxyFacade
                 {
                     Success = false,
                     ErrorCode = ResultErrorCode.ProxyOperationFailed,
-                    ErrorMessage = "ConnectProxyService" + " failed. " + ex.Message
+                    ErrorMessage = "ConnectProxyService failed. " + ex.Message
                 };
             }
         }
@@ -586,7 +579,7 @@ namespace Tekla.DataSharing.BlobProxyFacade
                 {
                     Success = false,
                     ErrorCode = ResultErrorCode.ProxyOperationFailed,
-                    ErrorMessage = "ConnectProxyServiceForStatusOnly" + " failed. " + ex.Message
+                    ErrorMessage = "ConnectProxyServiceForStatusOnly failed. " + ex.Message
                 };
             }
         }
